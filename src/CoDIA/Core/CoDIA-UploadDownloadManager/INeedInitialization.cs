@@ -1,0 +1,9 @@
+namespace ZenbeFen.DeviceDriver.UploadDownload
+{
+    interface INeedInitialization
+    {
+        void DoInitAction();
+
+        void DoUninitAction();
+    }
+}

@@ -1,0 +1,8 @@
+namespace ZenbeFen.DeviceDriver.UploadDownload
+{
+    enum UploadDownloadActionType
+    {
+        UploadFromDevice,
+        DownloadToDevice
+    }
+}

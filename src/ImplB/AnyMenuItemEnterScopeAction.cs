@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 
 using CoDIA.Infrastructure.Logging;
-using Types = CoDIA.HostToPResObjectService.ServiceTypes;
+using Types = DeviceDriverAccess.Types;
 
 namespace ZenbeFen.DeviceDriver.UploadDownload
 {
@@ -103,7 +103,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 			// Set to online.
 			try
 			{
-				Manager.Host.ControlManagement.AnyMenuItemEnterScope((int)TloId, Types.eOnOfflineIdx.kOnlineObserver, OnAnyMenuItemEnterScopeCallback);
+				Manager.Host.ControlManagement.AnyMenuItemEnterScope((int)TloId, Types.eOnOfflineIdx.Online, OnAnyMenuItemEnterScopeCallback);
 				WaitCallbackEvent();
 			}
 			catch (Exception ex)

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 
 using CoDIA.Infrastructure.Logging;
-using Types = CoDIA.HostToPResObjectService.ServiceTypes;
+using Types = DeviceDriverAccess.Types;
 
 namespace ZenbeFen.DeviceDriver.UploadDownload
 {
@@ -105,7 +105,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 			// Set to offline.
 			try
 			{
-				Manager.Host.ControlManagement.AnyMenuItemExitScope((int)TloId, Types.eOnOfflineIdx.kOnlineObserver, OnAnyMenuItemExitScopeCallback);
+				Manager.Host.ControlManagement.AnyMenuItemExitScope((int)TloId, Types.eOnOfflineIdx.Online, OnAnyMenuItemExitScopeCallback);
 				WaitCallbackEvent();
 			}
 			catch (Exception ex)

@@ -1,7 +1,8 @@
+using System;
 using System.Text;
 
 using CoDIA.Infrastructure.Logging;
-using Types = CoDIA.HostToPResObjectService.ServiceTypes;
+using Types = DeviceDriverAccess.Types;
 
 namespace ZenbeFen.DeviceDriver.UploadDownload
 {
@@ -80,6 +81,28 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 		protected override void ExitActionScope()
 		{
 			// Do not do anything!
+		}
+
+		// ---------------------------------------------------------------------
+
+		protected override void DoAction()
+		{
+			// The text of the device's last communication error becomes this action's error message.
+			try
+			{
+				Types.tAttributeFlags aflags;
+				Types.tParamFlags pflags;
+				int attributeId = Manager.Host.AttributeTable.GetTLOAttributeId(TloId, 7);
+				Types.IAttrValueSingleValueBase value = Manager.Host.SimpleObserve.TriggerObserve(attributeId, Types.eOnOfflineIdx.Online, out aflags, out pflags) as Types.IAttrValueSingleValueBase;
+				if (value != null)
+				{
+					SetSuccessState(value.GetValueString());
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Warn(this, ex.ToString());
+			}
 		}
 
 		// ---------------------------------------------------------------------

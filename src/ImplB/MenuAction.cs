@@ -3,7 +3,7 @@ using System.Collections;
 using System.Text;
 
 using CoDIA.Infrastructure.Logging;
-using Types = CoDIA.HostToPResObjectService.ServiceTypes;
+using Types = DeviceDriverAccess.Types;
 
 namespace ZenbeFen.DeviceDriver.UploadDownload
 {
@@ -109,7 +109,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 							double start, count;
 							CalcItemProgressPercentInterval(progressPercent, itemPercent, out start, out count);
 
-							MenuItem item = action.Items[i];
+							MenuItem item = (MenuItem)action.Items[i];
 
 							UploadDownloadAction childAction = CreateChildAction(item);
 							if (childAction != null)

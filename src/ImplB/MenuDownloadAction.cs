@@ -1,5 +1,5 @@
 using CoDIA.Infrastructure.Logging;
-using Types = CoDIA.HostToPResObjectService.ServiceTypes;
+using Types = DeviceDriverAccess.Types;
 
 namespace ZenbeFen.DeviceDriver.UploadDownload
 {

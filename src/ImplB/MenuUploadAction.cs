@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using CoDIA.Infrastructure.Logging;
-using Types = CoDIA.HostToPResObjectService.ServiceTypes;
+using Types = DeviceDriverAccess.Types;
 
 namespace ZenbeFen.DeviceDriver.UploadDownload
 {

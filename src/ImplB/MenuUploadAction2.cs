@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 
 using CoDIA.Infrastructure.Logging;
-using Types = CoDIA.HostToPResObjectService.ServiceTypes;
+using Types = DeviceDriverAccess.Types;
 
 namespace ZenbeFen.DeviceDriver.UploadDownload
 {
@@ -103,7 +103,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 
 			for (int i = 0; i < itemCount; i++)
 			{
-				MenuItem item = menuItemsAction.Items[i];
+				MenuItem item = (MenuItem)menuItemsAction.Items[i];
 				UploadDownloadAction childAction = CreateChildAction(item);
 
 				if (childAction != null)

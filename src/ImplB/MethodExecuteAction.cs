@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 
 using CoDIA.Infrastructure.Logging;
-using Types = CoDIA.HostToPResObjectService.ServiceTypes;
+using Types = DeviceDriverAccess.Types;
 
 namespace ZenbeFen.DeviceDriver.UploadDownload
 {
@@ -29,7 +29,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 			_AttributeIdx = 2;
 
 			// ------------
-			if (State == UploadDownloadActionState.Initial)
+			if (State == UploadDownloadActionState.Running)
 			{
 				try
 				{
@@ -201,7 +201,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 				{
 					Manager.Host.ControlManagement.MethodMenuItemExecute(
 						AttributeId,
-						Types.eOnOfflineIdx.kOnlineObserver,
+						Types.eOnOfflineIdx.Online,
 						OnExecuteMethodCallback);
 
 					WaitCallbackEvent();

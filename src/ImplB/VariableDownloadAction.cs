@@ -1,6 +1,6 @@
 using System.Text;
 
-using Types = CoDIA.HostToPResObjectService.ServiceTypes;
+using Types = DeviceDriverAccess.Types;
 using CoDIA.Infrastructure.Logging;
 
 namespace ZenbeFen.DeviceDriver.UploadDownload

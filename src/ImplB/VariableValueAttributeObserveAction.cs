@@ -1,7 +1,7 @@
 using System;
 
 using CoDIA.Infrastructure.Logging;
-using Types = CoDIA.HostToPResObjectService.ServiceTypes;
+using Types = DeviceDriverAccess.Types;
 
 namespace ZenbeFen.DeviceDriver.UploadDownload
 {
@@ -111,11 +111,29 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 
 		// ---------------------------------------------------------------------
 
+		public void DoInitAction()
+		{
+			// The answer may arrive before this action executes: its DoAction only waits for it.
+			CreateCallbackEvent();
+			_Callback = OnObserverCallback;
+
+			try
+			{
+				Manager.Host.SimpleObserve.StartObserve(AttributeId, Types.eOnOfflineIdx.Online, _Callback);
+			}
+			catch (Exception ex)
+			{
+				SetErrorState(ex.ToString());
+			}
+		}
+
+		// ---------------------------------------------------------------------
+
 		public void DoUninitAction()
 		{
 			try
 			{
-				Manager.Host.SimpleObserve.StopObserve(AttributeId, Types.eOnOfflineIdx.kOnlineObserver, _Callback);
+				Manager.Host.SimpleObserve.StopObserve(AttributeId, Types.eOnOfflineIdx.Online, _Callback);
 			}
 			catch (Exception ex)
 			{

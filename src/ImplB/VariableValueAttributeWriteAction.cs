@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 
 using CoDIA.Infrastructure.Logging;
-using Types = CoDIA.HostToPResObjectService.ServiceTypes;
+using Types = DeviceDriverAccess.Types;
 
 namespace ZenbeFen.DeviceDriver.UploadDownload
 {
@@ -35,7 +35,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 			_AttributeIdx = 7;
 
 			// ------------
-			if (State == UploadDownloadActionState.Initial)
+			if (State == UploadDownloadActionState.Running)
 			{
 				try
 				{
@@ -142,6 +142,27 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 
 		protected override void ExitActionScope()
 		{
+		}
+
+		// ---------------------------------------------------------------------
+
+		protected override void DoAction()
+		{
+			try
+			{
+				// The value to write: the online dataset's one.
+				Types.tAttributeFlags aflags;
+				Types.tParamFlags pflags;
+				Types.IAttributeValueBase value = Manager.Host.SimpleObserve.TriggerObserve(_AttributeId, Types.eOnOfflineIdx.Online, out aflags, out pflags);
+				_AttributeValue = new AttributeValue(value, aflags, pflags);
+
+				Manager.Host.SimpleObserve.SetValue(_AttributeId, Types.eOnOfflineIdx.Online, value, OnSetValueCallback);
+				WaitCallbackEvent();
+			}
+			catch (Exception ex)
+			{
+				SetErrorState(ex.ToString());
+			}
 		}
 
 		// ---------------------------------------------------------------------

@@ -1,5 +1,4 @@
 using DeviceDriverAccess;
-using ZenbeFen.DeviceDriver.Peripherals;
 using CoDIA.Infrastructure.DesignByContract;
 using CoDIA.Infrastructure.Logging;
 

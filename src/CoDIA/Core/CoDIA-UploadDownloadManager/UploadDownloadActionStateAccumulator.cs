@@ -1,4 +1,3 @@
-using ZenbeFen.DeviceDriver.Peripherals;
 
 
 namespace ZenbeFen.DeviceDriver.UploadDownload

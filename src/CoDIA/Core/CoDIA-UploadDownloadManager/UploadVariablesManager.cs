@@ -3,7 +3,6 @@ using System.Text;
 using System.Threading;
 
 using DeviceDriverAccess;
-using ZenbeFen.DeviceDriver.Peripherals;
 using CoDIA.Infrastructure.DesignByContract;
 using CoDIA.Infrastructure.Logging;
 
@@ -428,7 +427,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 
 		protected void HostAsyncOperationCallback(DeviceDriverAccess.Types.eMethodExecStatus status)
 		{
-			if (status != DeviceDriverAccess.Types.eMethodExecStatus.Success)
+			if (status != DeviceDriverAccess.Types.eMethodExecStatus.kMethodExec_Ok)
 			{
 				Log.Warn(this, string.Format("HostAsyncOperationCallback: Status={0}", status));
 			}

@@ -1,7 +1,6 @@
 using System;
 using CoDIA.Infrastructure.DesignByContract;
 using DeviceDriverAccess;
-using ZenbeFen.DeviceDriver.Peripherals;
 
 
 namespace ZenbeFen.DeviceDriver.UploadDownload

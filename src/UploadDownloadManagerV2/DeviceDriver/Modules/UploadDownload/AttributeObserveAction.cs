@@ -1,5 +1,6 @@
 using System;
-using Types;
+using System.Runtime.CompilerServices;
+using DeviceDriverAccess.Types;
 
 namespace ZenbeFen.DeviceDriver.UploadDownload
 {
@@ -230,6 +231,54 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
     protected sealed override void ExitActionScope()
     {
       
+    }
+
+    protected override void DoAction()
+    {
+      try
+      {
+        Manager.Host.SimpleObserve.StartObserve(_AttributeId, eOnOfflineIdx.Online, OnObserverCallback);
+        try
+        {
+          WaitCallbackEvent();
+        }
+        finally
+        {
+          Manager.Host.SimpleObserve.StopObserve(_AttributeId, eOnOfflineIdx.Online, OnObserverCallback);
+        }
+      }
+      catch (Exception ex)
+      {
+        SetErrorState(ex.ToString());
+      }
+    }
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    protected void OnObserverCallback(IAttributeValueBase value, tAttributeFlags attributeFlags, tParamFlags paramFlags, int attributeId, eOnOfflineIdx access)
+    {
+      TraceActionCallbackBegin(_ActionName);
+
+      _AttributeValue = new AttributeValue(value, attributeFlags, paramFlags);
+      if (_ObserverCallbackCount == 0)
+      {
+        _AttributeValueInitial = _AttributeValue;
+      }
+      _ObserverCallbackCount++;
+
+      if (UpdateState())
+      {
+        if (CheckEndObserveConditions())
+        {
+          ParseAttributeValue();
+          SetCallbackEvent();
+        }
+      }
+      else
+      {
+        SetCallbackEvent();
+      }
+
+      TraceActionCallbackEnd(_ActionName);
     }
 
     protected abstract void ParseAttributeValue();

@@ -1,4 +1,4 @@
-using Types;
+using DeviceDriverAccess.Types;
 
 namespace ZenbeFen.DeviceDriver.UploadDownload
 {
@@ -69,7 +69,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
       {
         switch (action.TloKind)
         {
-          case eTLOKind.tokINFO:
+          case eTLOKind.TLO_VARIABLE:
             attributeIdx = (short)eINFOAttribute.atrINFOHandling;
             break;
         }

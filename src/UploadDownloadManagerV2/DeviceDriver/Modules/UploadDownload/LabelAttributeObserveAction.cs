@@ -1,4 +1,4 @@
-using Types;
+using DeviceDriverAccess.Types;
 
 namespace ZenbeFen.DeviceDriver.UploadDownload
 {
@@ -65,13 +65,13 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
       {
         switch (action.TloKind)
         {
-          case eTLOKind.tokFUNC:
+          case eTLOKind.TLO_METHOD:
             attributeIdx = (short)eFUNCAttribute.atrFUNCLabel;
             break;
-          case eTLOKind.tokINFO:
+          case eTLOKind.TLO_VARIABLE:
             attributeIdx = (short)eINFOAttribute.atrINFOLabel;
             break;
-          case eTLOKind.tokMENU:
+          case eTLOKind.TLO_MENU:
             attributeIdx = (short)eMENUAttribute.atrMENULabel;
             break;
         }

@@ -1,7 +1,6 @@
 using System.Collections;
 using CoDIA.Infrastructure.Logging;
-using Devices;
-using Types;
+using DeviceDriverAccess.Types;
 
 namespace ZenbeFen.DeviceDriver.UploadDownload
 {
@@ -122,12 +121,12 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
           {
             switch (tloKind)
             {
-              case eTLOKind.tokMENU:
-              case eTLOKind.tokFUNC:
-              case eTLOKind.tokINFO:
+              case eTLOKind.TLO_MENU:
+              case eTLOKind.TLO_METHOD:
+              case eTLOKind.TLO_VARIABLE:
                 try
                 {
-                  tListItemFlags participantFlags = attrItems.GetItem_Flags(i, Manager.Host.DeviceDriver, eOnOfflineIdx.OnLineData);
+                  tListItemFlags participantFlags = attrItems.GetItem_Flags(i, Manager.Host.DeviceDriver, eOnOfflineIdx.Online);
                   if ((participantFlags & tListItemFlags.eFlagPresent) == tListItemFlags.eFlagPresent)
                   {
                     MenuItem menuItem = new MenuItem(name, tloId, tloKind, qualifier);

@@ -4,8 +4,7 @@ using System.Text;
 using System.Threading;
 using CoDIA.Infrastructure.DesignByContract;
 using CoDIA.Infrastructure.Logging;
-using Devices;
-using Types;
+using DeviceDriverAccess.Types;
 
 namespace ZenbeFen.DeviceDriver.UploadDownload
 {
@@ -16,6 +15,11 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
     public const string ProgressTitleDownload = "[Download-to-device]";
 
     public const string DefaultCommunicationErrorMessage = "[Communication-error-occurred]";
+
+    // Attribute names
+    public const string VALIDITY = "VALIDITY";
+    public const string VARIABLE_VALUE = "VARIABLE_VALUE";
+    public const string METHOD_EXECUTE = "METHOD_EXECUTE";
 
     public struct ProgressPercent
     {
@@ -558,7 +562,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
     private bool MenuDownloadContinueCondition()
     {
       bool continueCondition = false; 
-      if (_TloKind == eTLOKind.tokMENU && ActionType == UploadDownloadActionType.DownloadToDevice)
+      if (_TloKind == eTLOKind.TLO_MENU && ActionType == UploadDownloadActionType.DownloadToDevice)
       {
         continueCondition = (_State == UploadDownloadActionState.Abort || _State == UploadDownloadActionState.Cancel);
       }

@@ -54,6 +54,7 @@ namespace StandIns
 		public eMethodExecStatus Result;
 		// Reported while it runs; null: none.
 		public string ErrorMessage;
+		public int Executions;
 
 		internal Method(string name, string label) : base(name, label, eTLOKind.TLO_METHOD)
 		{
@@ -234,6 +235,7 @@ namespace StandIns
 		public void MethodMenuItemExecute(int attributeId, eOnOfflineIdx access, tMethodExecCallBack callback)
 		{
 			Method method = (Method)Find(attributeId >> 8);
+			method.Executions++;
 			if (method.ErrorMessage != null)
 			{
 				ReportErrorMessage(method.ErrorMessage);

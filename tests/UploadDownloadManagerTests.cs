@@ -188,6 +188,33 @@ namespace UploadDownload.Tests
 			Assert.Equal(0, n.Executions);
 		}
 
+		[Theory]
+		[InlineData(eMethodExecStatus.kMethodExec_Abort)]
+		[InlineData(eMethodExecStatus.kMethodExec_Ok)]
+		public void AnUpload2EndedBeforeAVariableStopsObservingIt(eMethodExecStatus result)
+		{
+			_Device.AddMenu("MAIN", "Main", "M", "A");
+			Method m = _Device.AddMethod("M", "Method", result);
+			Variable a = _Device.AddVariable("A", "Alpha", "1", "0", "x");
+			UploadDownloadManager manager = Start(new UploadDownloadManager2());
+			if (result == eMethodExecStatus.kMethodExec_Ok)
+			{
+				// The method that does not abort is followed by a cancel.
+				_Host.OnProgress = (message, percent) =>
+				{
+					if (m.Executions > 0)
+					{
+						manager.CancelAction();
+					}
+				};
+			}
+
+			Assert.False(manager.PerformUploadFromDevice(true));
+
+			Assert.Equal("x", a.OfflineValue);
+			Assert.Equal(0, _Device.OpenObservations);
+		}
+
 		[Fact]
 		public void ABrokenConnectionEndsTheRunWithFalse()
 		{

@@ -70,6 +70,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 							{
 								ExecuteChildAction(childAction, start, count);
 								UninitializeChildAction(childAction);
+								childActionsBuffer[i] = null;
 								svss.Update(childAction);
 
 							// For menu item, there is no exception handling.
@@ -82,6 +83,12 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 
 							// Progress (i + 1) * itemPercent: (0..100)
 							OnProgress(progressPercent);
+						}
+
+						// Uninitialize the children initialized up front that were not executed.
+						foreach (UploadDownloadAction childAction in childActionsBuffer)
+						{
+							UninitializeChildAction(childAction);
 						}
 
 						// --- 3. Get the cumulative result.

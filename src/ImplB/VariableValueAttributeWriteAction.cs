@@ -150,7 +150,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 		{
 			try
 			{
-				// The value to write: the online dataset's one.
+				// The value to write: the online dataset's one, into which PerformDownloadToDevice has copied the offline dataset.
 				Types.tAttributeFlags aflags;
 				Types.tParamFlags pflags;
 				Types.IAttributeValueBase value = Manager.Host.SimpleObserve.TriggerObserve(_AttributeId, Types.eOnOfflineIdx.Online, out aflags, out pflags);

@@ -247,6 +247,8 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
             // Item does not allow Handling.ReadOnly
             if (_Manager.Host.IsConnectionBroken)
               variableState = enVarUpdateFinished.enTimeout;
+            else if (_actionCanceled)
+              variableState = enVarUpdateFinished.enAborted;
             else
               variableState = enVarUpdateFinished.enHandlingWriteOnly;
             Log.Trace(this, "UploadDownloadVariableObserver::UploadVariable [" + itemTloId.ToString() + "], HANDLING WRITE-ONLY");
@@ -257,6 +259,8 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
           // Item is INVALID
           if (_Manager.Host.IsConnectionBroken)
             variableState = enVarUpdateFinished.enTimeout;
+          else if (_actionCanceled)
+            variableState = enVarUpdateFinished.enAborted;
           else
             variableState = enVarUpdateFinished.enInvalid;
 

@@ -75,6 +75,9 @@ namespace StandIns
 		// Where a method's error messages go while it runs.
 		public Action<string> ReportErrorMessage;
 
+		// The observations started and not yet stopped.
+		public int OpenObservations;
+
 		public Menu AddMenu(string name, string label, params string[] items)
 		{
 			return Add(new Menu(name, label, items));
@@ -177,12 +180,14 @@ namespace StandIns
 				value = TriggerObserve(attributeId, access, out _, out _);
 			}
 			// An answer without AttributeFlag_Valid is the device's final one.
+			OpenObservations++;
 			callback(value, 0, flags, attributeId, access);
 		}
 
 		public void StopObserve(int attributeId, eOnOfflineIdx access, tObserverCallBack callback)
 		{
-			// Every observation was answered at once in StartObserve: nothing is left to stop.
+			// Every observation was answered at once in StartObserve: only the count is left to update.
+			OpenObservations--;
 		}
 
 		public IAttributeValueBase TriggerObserve(int attributeId, eOnOfflineIdx access, out tAttributeFlags attributeFlags, out tParamFlags paramFlags)

@@ -179,8 +179,8 @@ namespace StandIns
 				}
 				value = TriggerObserve(attributeId, access, out _, out _);
 			}
-			// An answer without AttributeFlag_Valid is the device's final one.
 			OpenObservations++;
+			// An answer without AttributeFlag_Valid is the device's final one.
 			callback(value, 0, flags, attributeId, access);
 		}
 

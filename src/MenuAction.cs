@@ -92,7 +92,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 					int itemsCount = action.Items.Count;
 					if (itemsCount > 0)
 					{
-						UploadDownloadActionStateAccumulator svss = new UploadDownloadActionStateAccumulator();
+						UploadDownloadActionStateAccumulator stateAccumulator = new UploadDownloadActionStateAccumulator();
 
 	// --- 2. Execute any valid menu items (if there are any) in a sequential order.
 						double itemPercent = 100d / itemsCount;
@@ -115,10 +115,10 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 							if (childAction != null)
 							{
 								ExecuteChildAction(childAction, start, count);
-								svss.Update(childAction);
+								stateAccumulator.Update(childAction);
 
 								// For menu item, there is no exception handling.
-								if (svss.WorstState == UploadDownloadActionState.MethodAbort)
+								if (stateAccumulator.WorstState == UploadDownloadActionState.MethodAbort)
 								{
 									SetState(UploadDownloadActionState.MethodAbort);
 									break;
@@ -138,10 +138,10 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 						} // for (int i = 0; i < itemsCount; i++)
 
 						// --- 3. Get the cumulative result.
-						svss.Update(State);
-						if (svss.WorstState != UploadDownloadActionState.Success)
+						stateAccumulator.Update(State);
+						if (stateAccumulator.WorstState != UploadDownloadActionState.Success)
 						{
-							SetState(svss.WorstState);
+							SetState(stateAccumulator.WorstState);
 						}
 					} //if (itemsCount > 0)
 				}
@@ -179,7 +179,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 				IList childs = GetChildActions();
 				foreach (UploadDownloadAction child in childs)
 				{
-					int tmp = report.Length;
+					int reportLength = report.Length;
 
 					// Is not enter MENU error (i.e. it is MENU error).
 					if (!(child is AnyMenuItemEnterScopeAction) || !HasEntityChilds)
@@ -187,7 +187,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 						child.GenerateErrorReport(report);
 
 						// Needs read aheader to remove the MENU enter scope IsSuccess occurences.
-						if (!(child is MenuAction) && (report.Length > tmp))
+						if (!(child is MenuAction) && (report.Length > reportLength))
 						{
 							report.Append(Environment.NewLine);
 						}

@@ -50,7 +50,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 						childActionsBuffer = PreItemInitialization(itemsCount, action);
 
 						// ---  3. Execute any valid menu items (if there are any) in a sequential order.
-						UploadDownloadActionStateAccumulator svss = new UploadDownloadActionStateAccumulator();
+						UploadDownloadActionStateAccumulator stateAccumulator = new UploadDownloadActionStateAccumulator();
 						double itemPercent = 100d / itemsCount;
 
 						for (int i = 0; i < childActionsBuffer.Count; i++)
@@ -71,10 +71,10 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 								ExecuteChildAction(childAction, start, count);
 								UninitializeChildAction(childAction);
 								childActionsBuffer[i] = null;
-								svss.Update(childAction);
+								stateAccumulator.Update(childAction);
 
 							// For menu item, there is no exception handling.
-								 if (svss.WorstState == UploadDownloadActionState.MethodAbort)
+								 if (stateAccumulator.WorstState == UploadDownloadActionState.MethodAbort)
 								{
 									SetState(UploadDownloadActionState.MethodAbort);
 									break;
@@ -92,10 +92,10 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 						}
 
 						// --- 3. Get the cumulative result.
-						svss.Update(State);
-						if (svss.WorstState != UploadDownloadActionState.Success)
+						stateAccumulator.Update(State);
+						if (stateAccumulator.WorstState != UploadDownloadActionState.Success)
 						{
-							SetState(svss.WorstState);
+							SetState(stateAccumulator.WorstState);
 						}
 					} //if (itemsCount > 0)
 				}

@@ -481,7 +481,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
         callbackEvent.WaitOne();
       }
     }
-    protected bool IsCallbackEeventSignaled()
+    protected bool IsCallbackEventSignaled()
     {
       bool signaled = true;
 
@@ -622,7 +622,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 
     protected void TraceActionCallbackBegin(string actionDescription)
     {
-      if (!IsCallbackEeventSignaled())
+      if (!IsCallbackEventSignaled())
       {
         _CallbackBeginTraced = true;
         Log.Trace(this, String.Format("{0} - [CALLBACK] Begin: TLO Name={1}, Kind={2}", actionDescription, this.TloName, this.TloKind));

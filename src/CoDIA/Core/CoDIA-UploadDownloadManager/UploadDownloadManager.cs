@@ -460,11 +460,11 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 					action.GenerateErrorReport(sb);
 					if (sb.Length > 0)
 					{
-						bool upload = action.ActionType == UploadDownloadActionType.DownloadToDevice;
+						bool download = action.ActionType == UploadDownloadActionType.DownloadToDevice;
 
 						StringBuilder sbReport = new StringBuilder();
 						sbReport.Append(Environment.NewLine);
-						if (upload)
+						if (download)
 						{
 							sbReport.Append(this.Dict(_errorsDuringDownload));
 							sbReport.Append(Environment.NewLine);

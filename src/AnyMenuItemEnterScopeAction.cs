@@ -103,7 +103,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 			// Set to online.
 			try
 			{
-				Manager.Host.ControlManagement.AnyMenuItemEnterScope((int)TloId, Types.eOnOfflineIdx.Online, OnAnyMenuItemEnterScopeCallback);
+				Manager.Host.ControlManagement.AnyMenuItemEnterScope(TloId, Types.eOnOfflineIdx.Online, OnAnyMenuItemEnterScopeCallback);
 				WaitCallbackEvent();
 			}
 			catch (Exception ex)

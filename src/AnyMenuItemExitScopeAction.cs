@@ -105,7 +105,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 			// Set to offline.
 			try
 			{
-				Manager.Host.ControlManagement.AnyMenuItemExitScope((int)TloId, Types.eOnOfflineIdx.Online, OnAnyMenuItemExitScopeCallback);
+				Manager.Host.ControlManagement.AnyMenuItemExitScope(TloId, Types.eOnOfflineIdx.Online, OnAnyMenuItemExitScopeCallback);
 				WaitCallbackEvent();
 			}
 			catch (Exception ex)

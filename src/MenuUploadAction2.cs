@@ -46,8 +46,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 					if (itemsCount > 0)
 					{
 						// --- 3. Initialize any reachable elements 
-						ArrayList childActionsBuffer = new ArrayList();
-						childActionsBuffer = PreItemInitialization(itemsCount, action);
+						ArrayList childActionsBuffer = PreItemInitialization(itemsCount, action);
 
 						// ---  3. Execute any valid menu items (if there are any) in a sequential order.
 						UploadDownloadActionStateAccumulator stateAccumulator = new UploadDownloadActionStateAccumulator();

@@ -312,7 +312,6 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 		public override void GenerateErrorReport(StringBuilder report)
 		{
 			// ---------------
-			UploadDownloadActionState s = State;
 			UpdateLabel();
 
 			if (AnyErrorMessage)

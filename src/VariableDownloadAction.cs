@@ -105,8 +105,6 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 		public override void GenerateErrorReport(StringBuilder report)
         {
 			// For variable data only the methodAbort is provided.
-			int l = report.Length;
-
 			base.GenerateErrorReport(report);
 		}
 

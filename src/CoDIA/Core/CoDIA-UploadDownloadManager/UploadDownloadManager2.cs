@@ -1,5 +1,4 @@
 using System.Collections;
-using ZenbeFen.DeviceDriver.UploadDownload;
 
 
 namespace ZenbeFen.DeviceDriver.UploadDownload

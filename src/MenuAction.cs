@@ -44,7 +44,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
         protected sealed override void EnterActionScope()
         {
             // Progress 0: [0..100)
-			OnProgress(0);
+			OnProgress(ProgressPercent.Zero);
 
 			// --------
 			AnyMenuItemEnterScopeAction action = new AnyMenuItemEnterScopeAction(this);
@@ -52,7 +52,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 			UpdateState(action);
 
             // Progress 100: [100]
-			OnProgress(100);
+			OnProgress(ProgressPercent.Hundred);
         }
 
 		// ---------------------------------------------------------------------
@@ -60,7 +60,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 		protected sealed override void ExitActionScope()
 		{
 			// Progress 0: [0..100)
-			OnProgress(0);
+			OnProgress(ProgressPercent.Zero);
 
 			// --------
 			AnyMenuItemExitScopeAction action = new AnyMenuItemExitScopeAction(this);
@@ -68,7 +68,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 			UpdateState(action);
 
             // Progress 100: [100]
-			OnProgress(100);
+			OnProgress(ProgressPercent.Hundred);
 		}
 
 		// ---------------------------------------------------------------------
@@ -82,7 +82,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 			{
 			// --- 1. Observe MENU ITEMS
 			// Progress 0: [0..100)
-				OnProgress(0);
+				OnProgress(ProgressPercent.Zero);
 
 				MenuItemsAttributeObserveAction action = new MenuItemsAttributeObserveAction(this);
 				ExecuteChildAction(action);
@@ -146,7 +146,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 					} //if (itemsCount > 0)
 				}
 				// Progress 100: [100]
-				OnProgress(100);
+				OnProgress(ProgressPercent.Hundred);
 			}
 		}
 

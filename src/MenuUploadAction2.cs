@@ -35,7 +35,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 			{
 			// --- 2. Observe MENU ITEMS
 			// Progress 0: [0..100)
-				OnProgress(0);
+				OnProgress(ProgressPercent.Zero);
 
 				MenuItemsAttributeObserveAction action = new MenuItemsAttributeObserveAction(this);
 				ExecuteChildAction(action);
@@ -99,7 +99,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 					} //if (itemsCount > 0)
 				}
 				// Progress 100: [100]
-				OnProgress(100);
+				OnProgress(ProgressPercent.Hundred);
 			}
 		}
 

@@ -305,7 +305,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
     /// </summary>
     public void Execute()
     {
-      Execute(0, 100);
+      Execute(ProgressPercent.Zero, ProgressPercent.Hundred);
     }
 
     protected void CreateCallbackEvent()

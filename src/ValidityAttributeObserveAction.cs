@@ -49,7 +49,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 		private static short GetValidityAttributeIdxByAction(UploadDownloadAction action)
 		{
 			// -------------------------
-			short idx = -1;
+			short idx = InvalidAttributeIdx;
 
 			if (action != null)
 			{

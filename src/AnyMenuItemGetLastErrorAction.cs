@@ -8,7 +8,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 {
 	// ========================================================================
 
-	internal sealed partial class AnyMenuItemGetLastErrorAction : UploadDownloadAction
+	internal sealed class AnyMenuItemGetLastErrorAction : UploadDownloadAction
     {
 		// ---------------------------------------------------------------------
 

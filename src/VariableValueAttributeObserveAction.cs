@@ -76,7 +76,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 
 	// ========================================================================
 
-	internal sealed partial class VariableValueAttributeObserveAction2 : VariableValueAttributeObserveAction, INeedInitialization
+	internal sealed class VariableValueAttributeObserveAction2 : VariableValueAttributeObserveAction, INeedInitialization
 	{
 		// ---------------------------------------------------------------------
 

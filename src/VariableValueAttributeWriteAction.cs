@@ -9,7 +9,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
 {
 	// ========================================================================
 
-	internal sealed partial class VariableValueAttributeWriteAction : UploadDownloadAction
+	internal sealed class VariableValueAttributeWriteAction : UploadDownloadAction
     {
         // ---------------------------------------------------------------------
 

@@ -173,6 +173,7 @@ namespace ZenbeFen.DeviceDriver.UploadDownload
         }
         if (this._actionFinished_Error != null) this._actionFinished_Error.Close();
         if (this._actionFinished_Success != null) this._actionFinished_Success.Close();
+        if (this._actionAbortedByUser != null) this._actionAbortedByUser.Close();
       }
       this._variableValidity_True = null;
       this._variableValidity_False = null;
